@@ -12,7 +12,7 @@ namespace PPCUpdater
 	public class clsConfig
 	{
 		private XmlDocument xDoc=new XmlDocument();
-		private string configfile= Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), "PPCUpdaterconfig.txt");
+		private string configfile= Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "PPCUpdaterconfig.txt");
 
 		public clsConfig()
 		{
