@@ -29,6 +29,7 @@ namespace PPCUpdater
 		private ProcessInfo pi= new ProcessInfo();
 		private const string LOCALFILEINVENTORY="FileInventory.txt";
 
+		[StructLayout(LayoutKind.Sequential)]
 		private class ProcessInfo
 		{
 			public int Process=0;
