@@ -235,7 +235,10 @@ namespace PPCUpdater
 					foreach(string f in files.Keys)
 					{
 						if(File.Exists(f))
+						{
+							File.Delete(files[f].ToString());
 							File.Move(f,files[f].ToString());
+						}
 					}
 					MessageBox.Show("An Unexpected error has occured while trying to update. Please perform a soft reset on the device, and try again.");
 					Application.Exit();
