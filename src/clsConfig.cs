@@ -22,7 +22,7 @@ namespace PPCUpdater
 			{ MessageBox.Show("Error retrieving application variables: "+e.Message);}
 		}
 
-		public string contractorid
+		public string deviceid
 		{ get{ return GetValue("deviceid");}
 			set{SetValue("deviceid",value);}
 		}
